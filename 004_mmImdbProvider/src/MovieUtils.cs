@@ -1,0 +1,24 @@
+namespace mmImdbProvider
+{
+    public class MovieUtils
+    {
+        /// <summary>
+        /// The search text is inserted without URL encoding, so callers must pass text that is
+        /// already valid in a query string.
+        /// </summary>
+        public static string GetSearchUrl(string strSearch)
+        {
+            return string.Format("http://www.imdb.com/search/title?title={0}&title_type=tv_series", strSearch);
+        }
+
+        public static string GetMovieUrl(string movieId)
+        {
+            return string.Format("http://www.imdb.com/title/tt{0}/", movieId);
+        }
+
+        public static string GetEpisodesUrl(string movieId)
+        {
+            return string.Format("{0}episodes", GetMovieUrl(movieId));
+        }
+    }
+}
