@@ -346,7 +346,8 @@ namespace mmUI.ViewModels
             {
                 if (SelectedMovie != null)
                 {
-                    // Any Seen toggle resets the series' NotSeenTilToday count to zero.
+                    // Any Seen toggle makes the views read the series' NotSeenTilToday count
+                    // again; the set only raises the change.
                     SelectedMovie.NotSeenTilToday = 0;
                     RaisePropertyChanged(() => AllEpisodesSelected);
                 }

@@ -1,0 +1,6 @@
+namespace mmCore.Interfaces
+{
+    public interface IMovieExtension
+    {
+    }
+}
