@@ -101,9 +101,9 @@ namespace mmSubProvider
 
         void wf_OnFinished(object sender, FetchEventArgs e)
         {
-            // Group 2 is meant to hold the download count shown in each entry; the entry with the
+            // Group 2 holds the whole download count shown in each entry; the entry with the
             // highest count is chosen.
-            Regex lSearchRegex = new Regex("<a href=\"/subtitle-([\\d]*?).html[\\d\\D]*?(\\d)*?</p></div></a>", RegexOptions.Multiline);
+            Regex lSearchRegex = new Regex("<a href=\"/subtitle-([\\d]*?).html[\\d\\D]*?(\\d+)</p></div></a>", RegexOptions.Multiline);
 
             Match lRegexMatch = lSearchRegex.Match(e.Result);
             var mostd = 0;
