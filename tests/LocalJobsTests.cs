@@ -18,22 +18,6 @@ namespace mmTests
 {
     public class LocalJobsTests
     {
-        static List<Movie> Load(string path)
-        {
-            List<Movie> loaded = null;
-            Action<List<Movie>> handler = movies => loaded = movies;
-            MovieManager.OnLoaded += handler;
-            try
-            {
-                MovieManager.LoadMovies(path);
-            }
-            finally
-            {
-                MovieManager.OnLoaded -= handler;
-            }
-            return loaded;
-        }
-
         static string TempPath(string name = null)
         {
             return Path.Combine(Path.GetTempPath(), Guid.NewGuid() + (name ?? ""));
@@ -83,7 +67,7 @@ namespace mmTests
             var localOnly = TempPath(".xml");
             try
             {
-                Assert.Empty(Load(TempPath(".xml")));
+                Assert.Empty(StorageTests.Load(TempPath(".xml")));
                 MovieManager.AcceptLoadedMovies(new List<Movie>
                 {
                     new Movie { Title = "Lost", Id = "0411008", Episodes = new SObservableCollection<Episode> { new Episode { Season = 1, EpisodeNo = 1, Seen = true } } }
@@ -98,7 +82,7 @@ namespace mmTests
                 {
                     new Movie { Title = "Lost (local)", Id = "0411008" }, new Movie { Title = "Fringe", Id = "1119644" }
                 });
-                var movies = Load(localOnly);
+                var movies = StorageTests.Load(localOnly);
 
                 Assert.Equal(new[] { "Lost", "Fringe" }, movies.Select(m => m.Title));
                 Assert.True(movies[0].Episodes.Single().Seen);
@@ -118,7 +102,7 @@ namespace mmTests
             Config.Password = "secret";
             try
             {
-                Assert.Null(Load(TempPath(".xml")));
+                Assert.Null(StorageTests.Load(TempPath(".xml")));
             }
             finally
             {

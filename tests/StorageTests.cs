@@ -13,7 +13,7 @@ namespace mmTests
 {
     public class StorageTests
     {
-        static List<Movie> Load(string path)
+        internal static List<Movie> Load(string path)
         {
             List<Movie> loaded = null;
             Action<List<Movie>> handler = movies => loaded = movies;
