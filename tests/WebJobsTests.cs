@@ -60,7 +60,7 @@ namespace mmTests
             {
                 web.Page("www.imdb.com/search/title?title=lost&title_type=tv_series", "<table>" +
                     string.Format(LostRow, "0411008", "Lost", "2004") + string.Format(LostRow, "0411008", "Lost", "2004") +
-                    string.Format(LostRow, "1429449", "Lost &amp; Found", "2009") + "</table>");
+                    string.Format(LostRow, "1429449", "Lost &amp; Found", "2009") + string.Format(LostRow, "1600001", "Lost &amp; Found", "2011") + "</table>");
                 web.Page("ia.media-imdb.com/images/0411008.jpg", new byte[] { 1, 2, 3 });
 
                 var search = new ImdbSearch();
@@ -68,9 +68,9 @@ namespace mmTests
                 search.OnSearchProgress += progress.Add;
                 var found = Await<List<SearchMovieResult>>(done => { search.OnFound += done; Assert.True(search.Search("lost")); });
 
-                Assert.Equal(new[] { "0411008", "1429449" }, found.Select(r => r.Id));
-                Assert.Equal(new[] { "Lost", "Lost & Found" }, found.Select(r => r.Title));
-                Assert.Equal(new[] { "2004", "2009" }, found.Select(r => r.Year));
+                Assert.Equal(new[] { "0411008", "1429449", "1600001" }, found.Select(r => r.Id));
+                Assert.Equal(new[] { "Lost", "Lost & Found", "Lost & Found" }, found.Select(r => r.Title));
+                Assert.Equal(new[] { "2004", "2009", "2011" }, found.Select(r => r.Year));
                 Assert.Equal("http://ia.media-imdb.com/images/0411008.jpg", found[0].CoverUrl);
                 Assert.Equal(found, progress);
                 Assert.False(new ImdbSearch().Search(""));

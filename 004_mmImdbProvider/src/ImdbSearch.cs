@@ -53,26 +53,26 @@ namespace mmImdbProvider
 
                 Regex rgx = new Regex(regexMovie, RegexOptions.Multiline);
                 Match m = rgx.Match(e.Result);
-                // Only adjacent rows with the same decoded title are skipped, so a duplicate
+                // Only adjacent rows with the same Id are skipped, so a duplicate
                 // separated by another row is still reported.
                 string previousId = string.Empty; //imdb seems to produce duplicates in the search results. Take care of this!
                 while (m.Success)
                 {
-                    // The comparison is against the decoded title, so two different series with
-                    // the same title in a row also collapse into one.
-                    if (HttpUtility.HtmlDecode(m.Groups[3].Value) == previousId)
+                    // The comparison is against the Id, so two different series with
+                    // the same title in a row are both reported.
+                    if (m.Groups[2].Value == previousId)
                     {
                         m = m.NextMatch();
                         continue;
                     }
 
-                    previousId = HttpUtility.HtmlDecode(m.Groups[3].Value);
+                    previousId = m.Groups[2].Value;
 
                     SearchMovieResult smr = new SearchMovieResult()
                     {
                         CoverUrl = m.Groups[1].Value,
                         Id = m.Groups[2].Value,
-                        Title = previousId,
+                        Title = HttpUtility.HtmlDecode(m.Groups[3].Value),
                         Year = m.Groups[4].Value
                     };
                     content.Add(smr);
