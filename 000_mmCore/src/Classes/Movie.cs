@@ -79,7 +79,7 @@ namespace mmCore.Classes
             {
                 if (_mEpisodes == null)
                     return 0;
-                return _mEpisodes.ToList().Count(ep => !ep.Seen && ep.AirDate != DateTime.MinValue && ep.AirDate <= DateTime.Now);
+                return _mEpisodes.Count(ep => !ep.Seen && ep.AirDate != DateTime.MinValue && ep.AirDate <= DateTime.Now);
             }
             set { RaisePropertyChanged(() => NotSeenTilToday); }
         }
