@@ -78,6 +78,27 @@ namespace mmTests
                 ds.setUserCredentials(user, "secret");
                 Assert.Single(ds.Query(new DocumentsListQuery { Title = Gutils.DataFileName, TitleExact = true }).Entries);
 
+                // A save whose compression fails keeps the stored list.
+                var folder = TempPath();
+                Directory.CreateDirectory(Path.Combine(folder, Gutils.TempDataFile + ".zip"));
+                var previous = Environment.CurrentDirectory;
+                Environment.CurrentDirectory = folder;
+                try
+                {
+                    Assert.False(new GoogleDataProvider().SaveMovies(new MemoryStream(Encoding.UTF8.GetBytes(user + ":secret")), new List<Movie>()));
+                }
+                finally
+                {
+                    Environment.CurrentDirectory = previous;
+                    Directory.Delete(folder, true);
+                }
+                Assert.Single(ds.Query(new DocumentsListQuery { Title = Gutils.DataFileName, TitleExact = true }).Entries);
+
+                // What EncodeStream gives, DecodeStream reads back.
+                var encoded = Gutils.EncodeStream(new MemoryStream(Encoding.UTF8.GetBytes("<MovieList />")));
+                encoded.Seek(0, SeekOrigin.Begin);
+                Assert.Equal("<MovieList />", new StreamReader(Gutils.DecodeStream(encoded)).ReadToEnd());
+
                 new mmXmlDataProvider.XmlDataProvider().SaveMovies(localOnly, new List<Movie>
                 {
                     new Movie { Title = "Lost (local)", Id = "0411008" }, new Movie { Title = "Fringe", Id = "1119644" }
@@ -112,6 +133,7 @@ namespace mmTests
             var provider = new GoogleDataProvider();
             Assert.Null(provider.ReadMovies(new MemoryStream(Encoding.UTF8.GetBytes("nocolon"))));
             Assert.False(provider.SaveMovies(new MemoryStream(Encoding.UTF8.GetBytes("nocolon")), new List<Movie>()));
+            Assert.False(provider.SaveMovies(new MemoryStream(Encoding.UTF8.GetBytes(":secret")), new List<Movie>()));
         }
 
         [Fact]

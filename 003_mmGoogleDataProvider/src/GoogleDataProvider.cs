@@ -6,6 +6,7 @@ using System.Web;
 using Google.GData.Client;
 using Google.GData.Documents;
 using mmCore.Classes;
+using mmCore.Common;
 using mmCore.Interfaces;
 using mmXmlDataProvider;
 
@@ -109,6 +110,7 @@ namespace mmGoogleDataProvider
 				var p1 = new XmlDataProvider();
 
 				string content = reader.ReadToEnd();
+				reader.Close();	// Also closes the downloaded response stream
 
 				// The downloaded export wraps the text in markup. Tags are stripped first and
 				// entities decoded after, so that decoded '<' or '>' in the data are not taken as
@@ -154,8 +156,9 @@ namespace mmGoogleDataProvider
 					}
 				}
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				ExceptionManager.ReportError(ex);
 				return null;
 			}
 			return null;
@@ -170,26 +173,36 @@ namespace mmGoogleDataProvider
 			{
 				return false;
 			}
-			var ds = new DocumentsService("MovieManager");
-			ds.setUserCredentials(userInfo.Item1, userInfo.Item2);
-
-			var entry = GetDataAtomEntry(ds);
-			if (entry != null)
-			{
-				// The old copy is removed before the new one is uploaded. If the later steps fail,
-				// no stored catalogue remains.
-				entry.Delete();
-			}
-
-			var p = new XmlDataProvider();
-			p.SaveMovies(@"tempmmanager.txt", aMovies);
-
 			var b64Name = string.Format("{0}.b64.txt", @"tempmmanager.txt");
-			if (!ProcessFile(@"tempmmanager.txt", b64Name))
+			try
 			{
+				var ds = new DocumentsService("MovieManager");
+				ds.setUserCredentials(userInfo.Item1, userInfo.Item2);
+
+				var entry = GetDataAtomEntry(ds);
+
+				var p = new XmlDataProvider();
+				// A list that cannot be written leaves an older tempmmanager.txt, which must not be
+				// uploaded.
+				if (!p.SaveMovies(@"tempmmanager.txt", aMovies) || !ProcessFile(@"tempmmanager.txt", b64Name))
+				{
+					return false;
+				}
+				ds.UploadDocument(b64Name, "mmanagerdatafile");
+				if (entry != null)
+				{
+					// The old copy is removed only once the new one is uploaded, so a failed save
+					// keeps the stored catalogue.
+					entry.Delete();
+				}
+			}
+			catch (Exception ex)
+			{
+				// A refused sign-in or a failed upload is reported; it must not end the process
+				// from the worker thread that saves on closing.
+				ExceptionManager.ReportError(ex);
 				return false;
 			}
-			ds.UploadDocument(b64Name, "mmanagerdatafile");
 			int ii = 0;
 			// Deletion can fail for a short time while the files are still held open. The loop
 			// retries up to 10 times, one second apart, and then returns true even if the files

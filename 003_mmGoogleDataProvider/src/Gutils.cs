@@ -101,11 +101,11 @@ namespace mmGoogleDataProvider
 			ICSharpCode.SharpZipLib.Core.StreamUtils.Copy(inputFile, zipStream, buffer);
 			zipStream.CloseEntry();
 
-			zipStream.IsStreamOwner = true;	// Makes the Close also Close the underlying stream
-			// Seeking through zipStream moves the underlying MemoryStream, so callers read the
-			// archive from its start.
-			zipStream.Seek(0, SeekOrigin.Begin);
-			return zipStream;
+			zipStream.IsStreamOwner = false;	// Keeps the MemoryStream open when the zip stream is closed
+			// Closing writes the end of the archive; callers read it from its start.
+			zipStream.Close();
+			result.Seek(0, SeekOrigin.Begin);
+			return result;
 		}
 
 		/// <summary>
@@ -139,8 +139,8 @@ namespace mmGoogleDataProvider
 			try
 			{
 				var result = new MemoryStream();
-				// Disposing the compressed stream also disposes the MemoryStream beneath it, which
-				// is why its bytes are copied out first.
+				// The compressed stream is disposed at the end of this block, which is why its bytes
+				// are copied out first.
 				using (var compressedStream = CompressFile(strin))
 				{
 					var data = new byte[compressedStream.Length];
