@@ -64,6 +64,11 @@ namespace mmTests
                 Assert.Equal(new DateTime(2005, 10, 19), lost.Episodes[1].AirDate);
                 Assert.Equal(5, lost.Episodes[1].EpisodeNo);
                 Assert.Equal(1, lost.NotSeenTilToday);
+
+                // A list that cannot be written leaves the saved file as it was.
+                MovieManager.AcceptLoadedMovies(new List<Movie> { new Movie { Title = "\uD800" } });
+                MovieManager.SaveMovies();
+                Assert.Equal(new[] { "Lost", "Fringe" }, Load(path).Select(m => m.Title));
             }
             finally
             {

@@ -32,8 +32,9 @@ namespace mmXmlDataProvider
                 TextReader tr = new StreamReader(str);
                 o = xs.Deserialize(tr);
             }
-            catch
+            catch (Exception ex)
             {
+                ExceptionManager.ReportError(ex);
                 return null;
             }
 
@@ -44,11 +45,15 @@ namespace mmXmlDataProvider
 
         public bool SaveMovies(string aPath, List<Movie> aMovies)
         {
-            // FileMode.Create truncates an existing file before writing, so a failed save can
-            // leave it empty or partial.
-            var f = new FileStream(aPath, FileMode.Create);
+            // The list is written to a file beside aPath first and copied over aPath only when
+            // the save succeeds, so a failed save leaves the existing file as it was.
+            var tempPath = aPath + ".tmp";
+            var f = new FileStream(tempPath, FileMode.Create);
             var result = SaveMovies(f, aMovies);
             f.Close();
+            if (result)
+                File.Copy(tempPath, aPath, true);
+            File.Delete(tempPath);
             return result;
         }
 
