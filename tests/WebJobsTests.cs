@@ -75,6 +75,10 @@ namespace mmTests
                 Assert.Equal(found, progress);
                 Assert.False(new ImdbSearch().Search(""));
 
+                web.Page("www.imdb.com/search/title?title=Lost+%26+Found&title_type=tv_series", "<table>" + string.Format(LostRow, "1429449", "Lost &amp; Found", "2009") + "</table>");
+                var andFound = new ImdbSearch();
+                Assert.Equal(new[] { "1429449" }, Await<List<SearchMovieResult>>(done => { andFound.OnFound += done; andFound.Search("Lost & Found"); }).Select(r => r.Id));
+
                 Config.CoverDir = "Covers";
                 Config.PrepareFolders();
                 var thumbnail = Path.Combine(Config.AppDir, Config.CoverDir, found[0].Id + "m.jpg");
@@ -112,7 +116,7 @@ namespace mmTests
                 Assert.Equal(new[] { new DateTime(2004, 9, 22), DateTime.MinValue }, movie.Episodes.Select(e => e.AirDate));
 
                 var noSeasons = new ImdbDetails();
-                Assert.Null(Await<Movie>(done => { noSeasons.OnFinished += done; noSeasons.Read(new SearchMovieResult { Id = "0000002", Title = "Gone" }); }));
+                Assert.Equal(0, Await<Movie>(done => { noSeasons.OnFinished += done; noSeasons.Read(new SearchMovieResult { Id = "0000002", Title = "Gone" }); }).SeasonCount);
             }
         }
 

@@ -49,12 +49,14 @@ namespace mmImdbProvider
 
             try
             {
-                Movie m = new Movie()
+                // A page that could not be fetched is empty and gives no movie; a fetched page
+                // without season links gives a series with no seasons yet.
+                Movie m = string.IsNullOrEmpty(e.Result) ? null : new Movie()
                 {
                     Title = item.Title,
                     Id = item.Id,
                     CoverWeb = Match("id=\"img_primary\">[\\n\\r\\s]*?<a[\\s]*?onclick[\\d\\D]*?href=\"[\\d\\D]*?<img src=\"([\\d\\D]*?)\"", e.Result),
-                    SeasonCount = MatchAll("<a href=\"episodes#season-[\\d]*?\">([\\d]*?)</a>", e.Result).Max(k => int.Parse(k)),
+                    SeasonCount = MatchAll("<a href=\"episodes#season-[\\d]*?\">([\\d]*?)</a>", e.Result).Select(k => int.Parse(k)).DefaultIfEmpty(0).Max(),
                     Season = 1
                 };
                             

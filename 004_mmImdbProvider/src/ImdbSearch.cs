@@ -89,6 +89,7 @@ namespace mmImdbProvider
                 ExceptionManager.ReportError(exc);
                 if (m_onFound != null)
                     m_onFound(null);
+                return;
             }
 
             if (m_onFound != null)

@@ -3,12 +3,11 @@ namespace mmImdbProvider
     public class MovieUtils
     {
         /// <summary>
-        /// The search text is inserted without URL encoding, so callers must pass text that is
-        /// already valid in a query string.
+        /// The search text is URL-encoded, so '&amp;', '#' and spaces stay part of the title.
         /// </summary>
         public static string GetSearchUrl(string strSearch)
         {
-            return string.Format("http://www.imdb.com/search/title?title={0}&title_type=tv_series", strSearch);
+            return string.Format("http://www.imdb.com/search/title?title={0}&title_type=tv_series", System.Web.HttpUtility.UrlEncode(strSearch));
         }
 
         public static string GetMovieUrl(string movieId)
