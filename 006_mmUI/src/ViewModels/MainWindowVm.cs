@@ -34,7 +34,6 @@ namespace mmUI.ViewModels
         SearchMovieResult _mSelectedSearchResult;
         bool _mSliderEnabled;
         bool _mIsSearching;
-        Movie _mMovieToAdd;
         readonly ObservableCollection<Episode> _mEpisodes = new ObservableCollection<Episode>();
         readonly ObservableCollection<SearchMovieResult> _mSearchResult = new ObservableCollection<SearchMovieResult>();
         string _mSearchString = String.Empty;
@@ -121,8 +120,8 @@ namespace mmUI.ViewModels
                     }
 
                     // A placeholder with Reloading set shows in the list at once while details and
-                    // episodes are fetched.
-                    _mMovieToAdd = new Movie
+                    // episodes are fetched; each add hands its own placeholder on.
+                    var movieToAdd = new Movie
                                        {
                                            Title = SelectedSearchResult.Title,
                                            Id = SelectedSearchResult.Id,
@@ -130,10 +129,10 @@ namespace mmUI.ViewModels
                                        };
                     // Movies is bound to the UI, so it is changed only on the dispatcher thread.
                     _mDispatcher.Invoke(
-                        new Action(() => MovieManager.Movies.Add(_mMovieToAdd)), DispatcherPriority.DataBind);
+                        new Action(() => MovieManager.Movies.Add(movieToAdd)), DispatcherPriority.DataBind);
 
                     var idd = new ImdbDetails();
-                    idd.OnFinished += idd_OnFinished;
+                    idd.OnFinished += movie => idd_OnFinished(movie, movieToAdd);
                     idd.Read(SelectedSearchResult);
                 });
             }
@@ -143,26 +142,25 @@ namespace mmUI.ViewModels
         /// A null movie from the details step goes straight to the shared completion path, which
         /// then removes the placeholder.
         /// </summary>
-        void idd_OnFinished(Movie movie)
+        void idd_OnFinished(Movie movie, Movie movieToAdd)
         {
             var dbd = new ImdbEpisodeReader();
             if (movie == null)
             {
-                dbd_OnFinished(null);
+                dbd_OnFinished(null, movieToAdd);
                 return;
             }
 
             UpdateMovieCover(movie);
 
-            dbd.OnFinished += dbd_OnFinished;
+            dbd.OnFinished += read => dbd_OnFinished(read, movieToAdd);
             dbd.Read(movie);
         }
 
         /// <summary>
-        /// Only one pending add is tracked in _mMovieToAdd; it is nulled after success so later
-        /// adds start clean.
+        /// Fills or removes the placeholder of the add that read this movie.
         /// </summary>
-        void dbd_OnFinished(Movie movie)
+        void dbd_OnFinished(Movie movie, Movie movieToAdd)
         {
             _mDispatcher.Invoke(new Action(() =>
             {
@@ -170,17 +168,16 @@ namespace mmUI.ViewModels
                 {
                     // A failed lookup removes the placeholder so no half-filled series is kept or
                     // saved.
-                    MovieManager.Movies.Remove(_mMovieToAdd);
+                    MovieManager.Movies.Remove(movieToAdd);
                 }
                 else
                 {
-                    _mMovieToAdd.CoverLocal = movie.CoverLocal;
-                    _mMovieToAdd.CoverWeb = movie.CoverWeb;
-                    _mMovieToAdd.Episodes = movie.Episodes;
-                    _mMovieToAdd.Season = movie.Season;
-                    _mMovieToAdd.SeasonCount = movie.SeasonCount;
-                    _mMovieToAdd.Reloading = false;
-                    _mMovieToAdd = null;
+                    movieToAdd.CoverLocal = movie.CoverLocal;
+                    movieToAdd.CoverWeb = movie.CoverWeb;
+                    movieToAdd.Episodes = movie.Episodes;
+                    movieToAdd.Season = movie.Season;
+                    movieToAdd.SeasonCount = movie.SeasonCount;
+                    movieToAdd.Reloading = false;
                 }
 
                 SearchString = string.Empty;
@@ -268,6 +265,8 @@ namespace mmUI.ViewModels
             get { return _mSelectedMovie; }
             set
             {
+                foreach (Episode episode in _mEpisodes)
+                    episode.PropertyChanged -= ep_PropertyChanged;
                 _mEpisodes.Clear();
                 if (_mSelectedMovie != null)
                 {
@@ -449,6 +448,8 @@ namespace mmUI.ViewModels
                     dber.OnFinished += dbel_OnFinished;
                     dber.Read(SelectedMovie);
                     _mLoadingEpisodes = true;
+                    foreach (Episode episode in _mEpisodes)
+                        episode.PropertyChanged -= ep_PropertyChanged;
                     _mEpisodes.Clear();
                     RaisePropertyChanged(() => CanReloadEpisodes);
 
@@ -457,8 +458,9 @@ namespace mmUI.ViewModels
         }
 
         /// <summary>
-        /// Uses SelectedMovie at completion, which may differ from the movie reloaded if the
-        /// selection changed meanwhile.
+        /// Lists the episodes of the series selected at completion, if any, which may differ from
+        /// the movie reloaded if the selection changed meanwhile; the count is reset on the movie
+        /// reloaded.
         /// </summary>
         void dbel_OnFinished(Movie movie)
         {
@@ -466,10 +468,11 @@ namespace mmUI.ViewModels
             
             _mDispatcher.Invoke(new Action(() =>
             {
-                ReloadEpisodes();
+                if (SelectedMovie != null)
+                    ReloadEpisodes();
                 _mLoadingEpisodes = false;
                 movie.Reloading = false;
-                SelectedMovie.NotSeenTilToday = 0;
+                movie.NotSeenTilToday = 0;
                 RaisePropertyChanged(() => CanReloadEpisodes);
             }), DispatcherPriority.DataBind);
         }
@@ -479,7 +482,8 @@ namespace mmUI.ViewModels
             get
             {
                 return new RelayCommand(o => {
-                    _mLoadingEpisodes = true;
+                    // With no series no reload finishes, so loading starts only when there is one.
+                    _mLoadingEpisodes = Movies.Count != 0;
                     RaisePropertyChanged(() => CanReloadEpisodes);
                     // Counter of finished reloads; loading ends when it reaches the series count.
                     _mReloaded = 0;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
@@ -6,6 +7,7 @@ using System.Threading;
 using System.IO;
 using mmUI.Managers;
 using mmUI.ViewModels;
+using mmCore.Classes;
 using mmCore.Common;
 using System.Linq;
 
@@ -116,17 +118,18 @@ namespace mmUI.Windows
       {
         Dispatcher.Invoke(new Action(() =>
           {
-            // A null result means the load failed; load again from the local file and handle that
-            // result in this same handler.
-            if (movies == null)
+            // A null result means the load failed. A failed account load is followed by one load
+            // of the local file on a worker thread, whose result comes back to this handler; a
+            // local file that cannot be read leaves the list empty.
+            if (movies == null && Config.ProviderType != ProviderType.XmlFile)
             {
               MessageBox.Show("Could not access movie data, local data file will be used.", "Connection problem", MessageBoxButton.OK, MessageBoxImage.Warning);
               Config.ProviderType = ProviderType.XmlFile;
-              MovieManager.LoadMovies(Path.Combine(Config.AppDir, "data.xml"));
+              ThreadPool.QueueUserWorkItem(o => MovieManager.LoadMovies(Path.Combine(Config.AppDir, "data.xml")));
               return;
             }
 
-            MovieManager.AcceptLoadedMovies(movies);
+            MovieManager.AcceptLoadedMovies(movies ?? new List<Movie>());
 
             var model = DataContext as MainWindowVm;
             if (model != null)
