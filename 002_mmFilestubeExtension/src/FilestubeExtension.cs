@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using mmCore.Interfaces;
 using mmCore.Classes;
 
@@ -8,12 +9,13 @@ namespace mmFilestubeExtension
     {
         static string SearchFilesTubeFor(string movie, int  season,int ep, string arg)
         {
-            // Spaces in the title become '+' so the query reads as separate words; season and
-            // episode are padded to two digits, e.g. "Lost", 2, 5 gives "Lost+s02e05".
-            string searchTerm = string.Format("{0}+s{1}e{2}", (movie).Replace(' ', '+'), AddZero(season), AddZero(ep));
+            // The title and extra term are URL-encoded, spaces becoming '+' so the query reads as
+            // separate words; season and episode are padded to two digits, e.g. "Lost", 2, 5 gives
+            // "Lost+s02e05".
+            string searchTerm = string.Format("{0}+s{1}e{2}", WebUtility.UrlEncode(movie), AddZero(season), AddZero(ep));
             if (!string.IsNullOrEmpty(arg))
             {
-                searchTerm += string.Format("+{0}", arg);
+                searchTerm += string.Format("+{0}", WebUtility.UrlEncode(arg));
             }
             return string.Format("http://www.filestube.com/search.html?q={0}&select=All", searchTerm);
         }
