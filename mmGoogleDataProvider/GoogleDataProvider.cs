@@ -28,7 +28,7 @@ namespace mmGoogleDataProvider
 
 		private static AtomEntry GetDataAtomEntry(DocumentsService ds)
 		{
-			var query = new DocumentsListQuery{Title = "mmanagerdatafile", TitleExact = true};
+			var query = new DocumentsListQuery{Title = Gutils.DataFileName, TitleExact = true};
 			var f = ds.Query(query);
 			if (f == null || f.Entries == null || f.Entries.Count < 1)
 			{
@@ -83,7 +83,7 @@ namespace mmGoogleDataProvider
 				{
 					return null;
 				}
-				var ds = new DocumentsService("MovieManager");
+				var ds = new DocumentsService(Gutils.ServiceName);
 				ds.setUserCredentials(userInfo.Item1, userInfo.Item2);
 
 				var entry = GetDataAtomEntry(ds);
@@ -92,14 +92,14 @@ namespace mmGoogleDataProvider
 				if (entry == null)
 				{
 					var p = new XmlDataProvider();
-					p.SaveMovies(@"tempmmanager.txt", new List<Movie>());
+					p.SaveMovies(Gutils.TempDataFile, new List<Movie>());
 
-					var b64Name = string.Format("{0}.b64.txt", @"tempmmanager.txt");
-					if (ProcessFile(@"tempmmanager.txt", b64Name))
+					var b64Name = string.Format("{0}.b64.txt", Gutils.TempDataFile);
+					if (ProcessFile(Gutils.TempDataFile, b64Name))
 					{
 
-						ds.UploadDocument(b64Name, "mmanagerdatafile");
-						File.Delete(@"tempmmanager.txt");
+						ds.UploadDocument(b64Name, Gutils.DataFileName);
+						File.Delete(Gutils.TempDataFile);
 					}
 					return new List<Movie>();
 				}
@@ -121,7 +121,7 @@ namespace mmGoogleDataProvider
 				// payload. If there is no '}', LastIndexOf gives -1 and the whole string is kept.
 				content = content.Substring(content.LastIndexOf("}") + 1);
 
-				var zipFileName = string.Format("{0}.zip", @"tempmmanager.txt");
+				var zipFileName = string.Format("{0}.zip", Gutils.TempDataFile);
 				var data = Gutils.DecodeFrom64ToByteArray(content);
 				using(var f = new FileStream(zipFileName, FileMode.Create))
 				{
@@ -131,11 +131,11 @@ namespace mmGoogleDataProvider
 				{
 					// The archive entry has the same name as the local file it overwrites, so the
 					// unpacked catalogue replaces tempmmanager.txt.
-					var ze = zf.GetEntry(@"tempmmanager.txt");
+					var ze = zf.GetEntry(Gutils.TempDataFile);
 					if (ze != null && ze.IsFile)
 					{
 						using (var zs = zf.GetInputStream(ze))
-						using (var outFile = new FileStream(@"tempmmanager.txt", FileMode.Create))
+						using (var outFile = new FileStream(Gutils.TempDataFile, FileMode.Create))
 						{
 							ICSharpCode.SharpZipLib.Core.StreamUtils.Copy(zs, outFile, new byte[4096]);
 						}
@@ -143,9 +143,9 @@ namespace mmGoogleDataProvider
 				}
 				// When the entry is absent, a tempmmanager.txt left from an earlier run is read
 				// instead, if one exists.
-				if (File.Exists(@"tempmmanager.txt"))
+				if (File.Exists(Gutils.TempDataFile))
 				{
-					using (var f2 = new FileStream(@"tempmmanager.txt", FileMode.Open))
+					using (var f2 = new FileStream(Gutils.TempDataFile, FileMode.Open))
 					{
 						var sr2 = new StreamReader(f2);
 						string outout = sr2.ReadToEnd();
@@ -173,10 +173,10 @@ namespace mmGoogleDataProvider
 			{
 				return false;
 			}
-			var b64Name = string.Format("{0}.b64.txt", @"tempmmanager.txt");
+			var b64Name = string.Format("{0}.b64.txt", Gutils.TempDataFile);
 			try
 			{
-				var ds = new DocumentsService("MovieManager");
+				var ds = new DocumentsService(Gutils.ServiceName);
 				ds.setUserCredentials(userInfo.Item1, userInfo.Item2);
 
 				var entry = GetDataAtomEntry(ds);
@@ -184,11 +184,11 @@ namespace mmGoogleDataProvider
 				var p = new XmlDataProvider();
 				// A list that cannot be written leaves an older tempmmanager.txt, which must not be
 				// uploaded.
-				if (!p.SaveMovies(@"tempmmanager.txt", aMovies) || !ProcessFile(@"tempmmanager.txt", b64Name))
+				if (!p.SaveMovies(Gutils.TempDataFile, aMovies) || !ProcessFile(Gutils.TempDataFile, b64Name))
 				{
 					return false;
 				}
-				ds.UploadDocument(b64Name, "mmanagerdatafile");
+				ds.UploadDocument(b64Name, Gutils.DataFileName);
 				if (entry != null)
 				{
 					// The old copy is removed only once the new one is uploaded, so a failed save
@@ -211,9 +211,9 @@ namespace mmGoogleDataProvider
 			{
 				try
 				{
-					if (File.Exists(@"tempmmanager.txt"))
+					if (File.Exists(Gutils.TempDataFile))
 					{
-						File.Delete(@"tempmmanager.txt");
+						File.Delete(Gutils.TempDataFile);
 					}
 					if (File.Exists(b64Name))
 					{

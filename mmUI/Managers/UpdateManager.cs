@@ -10,7 +10,7 @@ namespace mmUI.Managers
         /// <summary>
         /// Holds the running release string until a check replaces it with the published one.
         /// </summary>
-        static string _mLatestVersion = "0.54";
+        static string _mLatestVersion = Config.AppVersion;
 
         public static string LatestVersion
         {
@@ -46,7 +46,7 @@ namespace mmUI.Managers
 
             // Any differing string counts as an update, including an older one; the comparison is
             // textual.
-            if (_mLatestVersion != "0.54" && OnUpdateAvailable != null)
+            if (_mLatestVersion != Config.AppVersion && OnUpdateAvailable != null)
                 OnUpdateAvailable(_mLatestVersion);
         }
     }
