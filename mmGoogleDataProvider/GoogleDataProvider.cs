@@ -148,9 +148,9 @@ namespace mmGoogleDataProvider
 					using (var f2 = new FileStream(Gutils.TempDataFile, FileMode.Open))
 					{
 						var sr2 = new StreamReader(f2);
-						string outout = sr2.ReadToEnd();
+						string output = sr2.ReadToEnd();
 
-						byte[] bts = System.Text.Encoding.UTF8.GetBytes(outout);
+						byte[] bts = System.Text.Encoding.UTF8.GetBytes(output);
 						Stream buff = new MemoryStream(bts);
 						return p1.ReadMovies(buff);
 					}
@@ -203,11 +203,11 @@ namespace mmGoogleDataProvider
 				ExceptionManager.ReportError(ex);
 				return false;
 			}
-			int ii = 0;
+			int tries = 0;
 			// Deletion can fail for a short time while the files are still held open. The loop
 			// retries up to 10 times, one second apart, and then returns true even if the files
 			// remain.
-			while (ii < 10)
+			while (tries < 10)
 			{
 				try
 				{
@@ -222,7 +222,7 @@ namespace mmGoogleDataProvider
 				}
 				catch (Exception)
 				{
-					ii++;
+					tries++;
 					System.Threading.Thread.Sleep(1000);
 					continue;
 				}

@@ -7,7 +7,7 @@ namespace mmJdownloaderExtension
 {
 	public class JdownloaderExtension : IEpisodeExtension
 	{
-		const string _mDefaulrJdownloaderLocation = @"C:\Program Files (x86)\JDownloader\JDownloader.exe";
+		const string _mDefaultJdownloaderLocation = @"C:\Program Files (x86)\JDownloader\JDownloader.exe";
 
 		private static void ExecuteProcess(string str)
 		{
@@ -34,7 +34,7 @@ namespace mmJdownloaderExtension
 		public void Execute(Movie movie, Episode ep)
 		{
 			// Falls back to the fixed install path.
-			Execute(movie, ep, _mDefaulrJdownloaderLocation);
+			Execute(movie, ep, _mDefaultJdownloaderLocation);
 		}
 
 		public string Title

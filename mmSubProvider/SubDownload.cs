@@ -89,10 +89,10 @@ namespace mmSubProvider
             }
         }
 
-        private void ProcessEpisodeSubtitles(SubSearchResult movie, string me)
+        private void ProcessEpisodeSubtitles(SubSearchResult movie, string episodeId)
         {
 
-            WebFetch wf = new WebFetch(String.Format("http://www.tvsubtitles.net/{0}.html",me));
+            WebFetch wf = new WebFetch(String.Format("http://www.tvsubtitles.net/{0}.html", episodeId));
             wf.OnFinished += wf_OnFinished;
             wf.Fetch(movie);
 

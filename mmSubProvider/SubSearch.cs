@@ -89,19 +89,19 @@ namespace mmSubProvider
             if (lRegexMatch.Success)
                 title = lRegexMatch.Groups[1].Value;
 
-            string lSearchByEp = String.Format("<a href=\"tvshow-{0}-([\\d]*?).html\">", e.Data);
-            lSearchRegex = new Regex(lSearchByEp);
+            string lSearchBySeason = String.Format("<a href=\"tvshow-{0}-([\\d]*?).html\">", e.Data);
+            lSearchRegex = new Regex(lSearchBySeason);
             lRegexMatch = lSearchRegex.Match(e.Result);
             // The highest season number linked from the page, e.g. links to seasons 1, 2 and 5
             // give 5; no links give 0.
-            int mostEp = 0;
+            int mostSeason = 0;
             while(lRegexMatch.Success)
             {
-                int ep = Int32.Parse(lRegexMatch.Groups[1].Value);
+                int season = Int32.Parse(lRegexMatch.Groups[1].Value);
 
-                if (ep > mostEp)
+                if (season > mostSeason)
                 {
-                    mostEp = ep;
+                    mostSeason = season;
                     
                 }
 
@@ -110,7 +110,7 @@ namespace mmSubProvider
             var res = new SubSearchResult
             {
                 Title = title, 
-                SeasonCount = mostEp, 
+                SeasonCount = mostSeason, 
                 Id = e.Data.ToString()
             };
 
