@@ -36,8 +36,7 @@ namespace mmGoogleDataProvider
 			}
 			// Several documents can share the exact title, so the most recently updated one is
 			// taken as the current catalogue.
-			var entry = f.Entries.ToList().OrderByDescending(doc => doc.Updated).First();
-			return entry;
+			return f.Entries.ToList().OrderByDescending(doc => doc.Updated).First();
 		}
 
 		/// <summary>

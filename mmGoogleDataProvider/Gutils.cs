@@ -25,25 +25,23 @@ namespace mmGoogleDataProvider
 
 		public static string EncodeTo64(byte[] toEncode)
 		{
-			var returnValue = Convert.ToBase64String(toEncode);
-			return returnValue;
+			return Convert.ToBase64String(toEncode);
 		}
 
 		public static string DecodeFrom64(string encodedData)
 		{
 			var encodedDataAsBytes = Convert.FromBase64String(encodedData);
-			var returnValue = System.Text.Encoding.UTF8.GetString(encodedDataAsBytes);
-			return returnValue;
+			return System.Text.Encoding.UTF8.GetString(encodedDataAsBytes);
 		}
 
 		public static byte[] DecodeFrom64ToByteArray(string encodedData)
 		{
-			return (Convert.FromBase64String(encodedData));
+			return Convert.FromBase64String(encodedData);
 		}
 
 		public static byte[] DecodeFrom64ToByteArray(byte[] encodedData)
 		{
-			return (Convert.FromBase64String(System.Text.Encoding.UTF8.GetString(encodedData)));
+			return Convert.FromBase64String(System.Text.Encoding.UTF8.GetString(encodedData));
 		}
 
 		/// <summary>

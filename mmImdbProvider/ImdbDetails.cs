@@ -29,9 +29,8 @@ namespace mmImdbProvider
         /// <returns></returns>
         public bool Read(SearchMovieResult movie)
         {
-            // The null check is repeated by IsNullOrEmpty; either way an empty Id never starts a
-            // fetch.
-            if (movie == null || movie.Id == null || string.IsNullOrEmpty(movie.Id))
+            // An empty Id never starts a fetch.
+            if (movie == null || string.IsNullOrEmpty(movie.Id))
                 return false;
 
             WebFetch wf = new WebFetch(MovieUtils.GetMovieUrl(movie.Id));
@@ -77,7 +76,7 @@ namespace mmImdbProvider
         /// </summary>
         private static string Match(string regex, string html)
         {
-            System.Text.RegularExpressions.Regex descRegex = new System.Text.RegularExpressions.Regex(regex);
+            Regex descRegex = new Regex(regex);
             return descRegex.Match(html).Groups[1].Value;
         }
 

@@ -31,7 +31,7 @@ namespace mmImdbProvider
         public bool Read(Movie movie)
         {
 
-            if (movie == null || movie.Id == null || string.IsNullOrEmpty(movie.Id))
+            if (movie == null || string.IsNullOrEmpty(movie.Id))
                 return false;
 
             WebFetch wf = new WebFetch(MovieUtils.GetEpisodesUrl(movie.Id));

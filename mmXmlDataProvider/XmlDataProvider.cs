@@ -64,10 +64,9 @@ namespace mmXmlDataProvider
                 // Version is written on every save, but reading never checks it.
                 var mm = new MovieList {Movies = aMovies, Version = ProviderVersion};
 
-                Object o = mm;
                 var xs = new XmlSerializer(typeof (MovieList));
                 TextWriter tw = new StreamWriter(str);
-                xs.Serialize(tw, o);
+                xs.Serialize(tw, mm);
             }
             catch (Exception ex)
             {

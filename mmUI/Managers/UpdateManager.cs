@@ -41,7 +41,6 @@ namespace mmUI.Managers
             if (!match.Success)
                 return;
 
-            var type = match.Groups[1].Value;
             _mLatestVersion = match.Groups[2].Value;
 
             // Any differing string counts as an update, including an older one; the comparison is

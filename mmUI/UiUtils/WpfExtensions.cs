@@ -31,8 +31,7 @@ namespace mmUI.UiUtils
     {
       // FromVisual returns null for a visual not shown in a window; source.Handle then throws.
       var source = PresentationSource.FromVisual(visual) as HwndSource;
-      IWin32Window win = new OldWindow(source.Handle);
-      return win;
+      return new OldWindow(source.Handle);
     }
   }
 }

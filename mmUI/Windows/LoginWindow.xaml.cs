@@ -49,7 +49,7 @@ namespace mmUI.Windows
             Config.GoogleLogin = _mTbUser.Text;
             // IsChecked is a nullable bool; an indeterminate (null) state counts as not
             // remembering.
-            Config.SavePassword = _mRemember.IsChecked != null && (bool) _mRemember.IsChecked;
+            Config.SavePassword = _mRemember.IsChecked == true;
 
             // This is so the Windows.Closed event knows user logged in.
             _mSaved = true;
