@@ -47,7 +47,7 @@ namespace mmImdbProvider
         }
 
         /// <summary>
-        /// Never set by the search code shown, so it stays null until another component fills it.
+        /// Not set by the search; it stays null until the main window's view model stores the thumbnail.
         /// </summary>
         public string CoverLocal
         {

@@ -306,7 +306,7 @@ namespace mmUI.ViewModels
         }
 
         /// <summary>
-        /// Expects _mSelectedMovie to be non-null; every caller shown here checks or sets it first.
+        /// Expects _mSelectedMovie to be non-null; every caller checks or sets it first.
         /// </summary>
         void ReloadEpisodes()
         {
