@@ -265,9 +265,7 @@ namespace mmUI.ViewModels
             get { return _mSelectedMovie; }
             set
             {
-                foreach (Episode episode in _mEpisodes)
-                    episode.PropertyChanged -= ep_PropertyChanged;
-                _mEpisodes.Clear();
+                ClearEpisodes();
                 if (_mSelectedMovie != null)
                 {
                     _mSelectedMovie.PropertyChanged -= SelectedMoviePropertyChanged;
@@ -312,13 +310,7 @@ namespace mmUI.ViewModels
         {
             if (_mEpisodes.Count != 0)
             {
-                // Handlers are removed before clearing so dropped episodes stop reporting Seen
-                // changes here.
-                foreach (Episode episode in _mEpisodes)
-                {
-                    episode.PropertyChanged -= ep_PropertyChanged;
-                }
-                _mEpisodes.Clear();
+                ClearEpisodes();
             }
 
             if (_mSelectedMovie.Episodes == null)
@@ -337,6 +329,17 @@ namespace mmUI.ViewModels
                 _mEpisodes.Add(episode);
             }
             RaisePropertyChanged(() => AllEpisodesSelected);
+        }
+
+        void ClearEpisodes()
+        {
+            // Handlers are removed before clearing so dropped episodes stop reporting Seen
+            // changes here.
+            foreach (Episode episode in _mEpisodes)
+            {
+                episode.PropertyChanged -= ep_PropertyChanged;
+            }
+            _mEpisodes.Clear();
         }
 
         void ep_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -448,9 +451,7 @@ namespace mmUI.ViewModels
                     dber.OnFinished += dbel_OnFinished;
                     dber.Read(SelectedMovie);
                     _mLoadingEpisodes = true;
-                    foreach (Episode episode in _mEpisodes)
-                        episode.PropertyChanged -= ep_PropertyChanged;
-                    _mEpisodes.Clear();
+                    ClearEpisodes();
                     RaisePropertyChanged(() => CanReloadEpisodes);
 
                 });
